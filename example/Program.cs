@@ -28,6 +28,7 @@ void Print(Node node, int depth)
     if (node is Control c) text += $" at {c.GlobalPosition.Round()}";
     if (node is Label label) text += $" \"{label.Text.Replace("\n", " ")}\"";
     if (node is AnimatedSprite2D { } sprite && sprite.IsPlaying()) text += $" playing {sprite.Animation}";
+    if (node is AudioStreamPlayer2D { Playing: true }) text += " playing";
     if (node is Control { } focus && focus.HasFocus()) text += " [focus]";
     if (node is Window w) text += $" {w.Mode}";
     Console.WriteLine(text);

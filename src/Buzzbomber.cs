@@ -65,11 +65,11 @@ public partial class Buzzbomber : Enemy
             // properties cannot be changed directly.
             hitBox.SetDeferred(Area2D.PropertyName.Monitorable, true);
             state = BuzzState.ShellKicked;
-            velocity.X = kickSpeed;
 
             // Faces away from the kicker: a kick from the left (pos.X below GlobalPosition.X)
-            // gives Scale.X 1, so EntProcess slides it rightwards at kickSpeed.
+            // gives Scale.X 1, so it slides rightwards at kickSpeed.
             Scale = new Vector2(pos.X < GlobalPosition.X ? 1 : -1, Scale.Y);
+            velocity.X = Scale.X * kickSpeed;
         }
     }
 

@@ -102,9 +102,11 @@ public class MapTests : GameTest
         Frames(2);
         Assert.Equal(0, buzz.velocity.X);
         Assert.Equal("Shell", buzz.GetNode<AnimatedSprite2D>("Sprite").Animation);
+        var x = buzz.GlobalPosition.X;
         AreaAt(buzz.GlobalPosition + new Vector2(10, 0), 32);
         Frames(2);
         Assert.Equal(-4, buzz.velocity.X);
+        Assert.Equal(x - 4, buzz.GlobalPosition.X, 3);
         Assert.True(buzz.GetNode<Area2D>("Hitbox").Monitorable);
         Assert.True(buzz.GetNode<AudioStreamPlayer2D>("Sounds/Engine").Playing);
     }
@@ -119,7 +121,8 @@ public class MapTests : GameTest
         Assert.True(fish.velocity.Y < 0);
         Assert.True(fish.GetNode<AudioStreamPlayer2D>("Sounds/Fish").Playing);
         player.GlobalPosition = new Vector2(100, 88);
-        Frames(120);
+        GameManager.camera.SetTarget(player);
+        Frames(2);
         Assert.Equal(new Vector2(1600, 150), fish.GlobalPosition);
         Assert.Equal(Vector2.Zero, fish.velocity);
     }
@@ -176,7 +179,7 @@ public class MapTests : GameTest
         player.GlobalPosition = new Vector2(720, 60);
         Frames(25);
         Assert.True(platform.IsInsideTree());
-        Assert.Equal(63, player.GlobalPosition.Y, 3);
+        Assert.Equal(56, player.GlobalPosition.Y, 3);
         Frames(15);
         Assert.False(platform.IsInsideTree());
         Assert.Contains(GameManager.currentMap.GetChildren().OfType<TempSound>(), s => s.Stream.ResourcePath.EndsWith("dust.wav"));

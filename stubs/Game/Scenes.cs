@@ -159,7 +159,7 @@ internal static class Scenes
             Solid("Plateau2", 1770, 16, 260, 32), Solid("WallRight", 1908, -150, 16, 300),
             Load("res://Scenes/Objects/Coin.tscn").At(160, 85), Load("res://Scenes/Objects/Coin.tscn").At(180, 85), Load("res://Scenes/Objects/Coin.tscn").At(200, 85),
             Load("res://Scenes/Objects/Brick.tscn").At(540, 40), Load("res://Scenes/Objects/Monitor.tscn").At(620, 40),
-            Load("res://Scenes/Objects/CrumblePlatform.tscn").At(720, 79), Load("res://Scenes/Enemies/Crabmeat.tscn").At(880, 92),
+            Load("res://Scenes/Objects/CrumblePlatform.tscn").At(720, 72), Load("res://Scenes/Enemies/Crabmeat.tscn").At(880, 92),
             Load("res://Scenes/Enemies/Buzzbomber.tscn").At(1380, -8), Load("res://Scenes/Enemies/Fish.tscn").At(1600, 150),
             new SinMove { Name = "Cloud", Texture = Texture(32, 16) }.At(150, 20), cameraArea,
             Node(new LevelEndArea { Name = "LevelEndArea", CollisionLayer = 0, CollisionMask = 32 }.At(1850, -20), Box(20, 40)), player);
