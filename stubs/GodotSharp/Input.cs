@@ -6,9 +6,8 @@ namespace Godot;
 
 public enum Key : long
 {
-    None = 0, Space = 32, A = 65, C = 67, D = 68, S = 83, W = 87, X = 88, Z = 90,
-    Escape = 4194305, Tab = 4194306, Enter = 4194309, Left = 4194319, Up = 4194320, Right = 4194321, Down = 4194322,
-    Shift = 4194325, Ctrl = 4194326,
+    None = 0, Z = 90, Escape = 4194305, Enter = 4194309, Left = 4194319, Up = 4194320, Right = 4194321, Down = 4194322,
+    Shift = 4194325,
 }
 
 public class InputEvent : RefCounted
@@ -31,7 +30,6 @@ public static class InputMap
 {
     private static readonly Dictionary<string, List<Key>> actions = new();
     public static void AddAction(string action) => actions[action] = new();
-    public static bool HasAction(string action) => actions.ContainsKey(action);
     public static void ActionAddEvent(string action, InputEvent @event) => actions[action].Add(((InputEventKey)@event).PhysicalKeycode);
     public static void EraseAction(string action) => actions.Remove(action);
     internal static IEnumerable<string> GetActions() => actions.Keys.ToList();
@@ -46,7 +44,6 @@ public static class Input
     /// <summary>Queues the event; the engine handles it at the start of the next frame.</summary>
     public static void ParseInputEvent(InputEvent @event) => queued.Enqueue(@event);
     public static bool IsActionPressed(string action, bool exactMatch = false) => InputMap.Keys(action).Any(held.Contains);
-    public static bool IsKeyPressed(Key keycode) => held.Contains(keycode);
     public static float GetAxis(string negativeAction, string positiveAction) =>
         (IsActionPressed(positiveAction) ? 1 : 0) - (IsActionPressed(negativeAction) ? 1 : 0);
 }

@@ -8,7 +8,7 @@ public struct Vector2 : IEquatable<Vector2>
 {
     public float X, Y;
     public Vector2(float x, float y) { X = x; Y = y; }
-    public static readonly Vector2 Zero = new(0, 0), One = new(1, 1), Up = new(0, -1), Down = new(0, 1), Left = new(-1, 0), Right = new(1, 0);
+    public static readonly Vector2 Zero = new(0, 0), One = new(1, 1), Up = new(0, -1), Down = new(0, 1);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.X + b.X, a.Y + b.Y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);
     public static Vector2 operator -(Vector2 a) => new(-a.X, -a.Y);
@@ -29,7 +29,6 @@ public struct Vector2 : IEquatable<Vector2>
         float c = MathF.Cos(angle), s = MathF.Sin(angle);
         return new(X * c - Y * s, X * s + Y * c);
     }
-    public bool IsEqualApprox(Vector2 b) => Mathf.IsEqualApprox(X, b.X) && Mathf.IsEqualApprox(Y, b.Y);
     public bool Equals(Vector2 b) => this == b;
     public override bool Equals(object obj) => obj is Vector2 v && this == v;
     public override int GetHashCode() => HashCode.Combine(X, Y);
@@ -125,17 +124,13 @@ public struct Transform2D
 
 public static class Mathf
 {
-    public const float Pi = MathF.PI;
     public static int Sign(float v) => v > 0 ? 1 : v < 0 ? -1 : 0;
-    public static int Sign(int v) => Math.Sign(v);
     public static float Abs(float v) => MathF.Abs(v);
     public static float Sin(float v) => MathF.Sin(v);
-    public static float Cos(float v) => MathF.Cos(v);
     public static float DegToRad(float deg) => deg * MathF.PI / 180;
     public static int CeilToInt(float v) => (int)MathF.Ceiling(v);
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static float Lerp(float from, float to, float weight) => from + (to - from) * weight;
     public static float MoveToward(float from, float to, float delta) =>
         MathF.Abs(to - from) <= delta ? to : from + MathF.Sign(to - from) * delta;
-    public static bool IsEqualApprox(float a, float b) => a == b || MathF.Abs(a - b) < 1e-5f * MathF.Max(1, MathF.Abs(a));
 }

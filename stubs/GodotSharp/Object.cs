@@ -134,8 +134,7 @@ namespace Godot
 
     public static class GD
     {
-        private static Random random = new();
-        public static void Seed(ulong seed) => random = new Random((int)seed);
+        private static readonly Random random = new();
         public static int RandRange(int from, int to) => random.Next(from, to + 1);
         public static double RandRange(double from, double to) => from + random.NextDouble() * (to - from);
         public static void Print(params object[] what) => Console.WriteLine(string.Concat(what));

@@ -39,7 +39,7 @@ public class Area2D : CollisionObject2D
 {
     public class PropertyName
     {
-        public static readonly string Monitorable = "monitorable", Monitoring = "monitoring";
+        public static readonly string Monitorable = "monitorable";
     }
 
     internal List<CollisionObject2D> overlaps = new();
