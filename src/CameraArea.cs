@@ -9,11 +9,13 @@ public partial class CameraArea : Area2D
 
 	public override void _Ready()
 	{
-		// Any area entering claims the camera; DetachCam is not subscribed here.
+		// Only a player's area claims and releases the camera.
 		AreaEntered += (area) => AttachCam(area);
+		AreaExited += (area) => DetachCam(area);
 	}
 
 	public void AttachCam(Area2D area){
+		if (area.GetParent() is not PlayerController) return;
 		GameManager.camera.camArea = this;
 	}
 

@@ -229,6 +229,10 @@ public partial class Entity : Node2D
             if (safeMarginInterval == 0) safeMarginInterval = 1; // i am not reworking all this stupid ass logic
             for (int q = 0; q < safeMarginInterval; q++)
             {
+                // Wall probes are chosen afresh in each step, so a wall left behind in an earlier
+                // step does not hold the entity.
+                rightmost = null;
+                leftmost = null;
                 Vector2 motionY = motion / safeMarginInterval;
                 GlobalPosition += motionY;
                 var pos = GlobalPosition;
@@ -293,7 +297,7 @@ public partial class Entity : Node2D
                     rightHitData.Hit = true;
                     rightHitData.Normal = rightmost.GetCollisionNormal();
                     rightHitData.HitPos = rightmost.GetCollisionPoint();
-                    pos.X = rightmost.GetCollisionPoint().X - ((rightmost.TargetPosition.X - rightmost.Position.X) * Scale.X); //repositions player to be flush with a wall if the player walks into more than one wall in the same frame, the "flush" will ideally be to the wall the player contacted first.
+                    pos.X = rightmost.GetCollisionPoint().X - ((rightmost.TargetPosition.X + rightmost.Position.X) * Scale.X); //repositions player to be flush with a wall if the player walks into more than one wall in the same frame, the "flush" will ideally be to the wall the player contacted first.
                 }
                 else
                     collisionData["WallR"].Hit = false;
@@ -304,7 +308,7 @@ public partial class Entity : Node2D
                     leftHitData.Hit = true;
                     leftHitData.Normal = leftmost.GetCollisionNormal();
                     leftHitData.HitPos = leftmost.GetCollisionPoint();
-                    pos.X = leftmost.GetCollisionPoint().X - ((leftmost.TargetPosition.X - leftmost.Position.X) * Scale.X);
+                    pos.X = leftmost.GetCollisionPoint().X - ((leftmost.TargetPosition.X + leftmost.Position.X) * Scale.X);
                 }
                 else
                     collisionData["WallL"].Hit = false;

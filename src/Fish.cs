@@ -62,6 +62,8 @@ public partial class Fish : Enemy
         // The guard flag is set before the await, so a second ScreenEntered during the delay is
         // ignored; Disappear clears it, so the next entry can jump again.
         await ToSignal(GetTree().CreateTimer(GD.RandRange(minFishDelay, maxFishDelay)), "timeout");
+        // A Disappear during the delay cancels the jump.
+        if (!fish) return;
 
         float randX = (float)GD.RandRange(minFishVelocity.X, maxFishVelocity.X);
         float randY = (float)GD.RandRange(minFishVelocity.Y, maxFishVelocity.Y);

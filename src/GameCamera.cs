@@ -15,9 +15,9 @@ public partial class GameCamera : Camera2D
 
 	public override void _Ready()
 	{
-		// Priority 2 runs this after lower-priority nodes in the same frame, so targets have
-		// already moved when tracking reads them.
-		ProcessPriority = 2;
+		// Physics priority 2 runs this after lower-priority nodes in the same physics frame, so
+		// targets have already moved when tracking reads them.
+		ProcessPhysicsPriority = 2;
 		AnchorMode = AnchorModeEnum.FixedTopLeft;
 
 		freezeTimer.OneShot = true;

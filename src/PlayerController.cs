@@ -97,8 +97,8 @@ public partial class PlayerController : Entity{
 
 		if(homing) return;
 
-		// The run speed applies while "play_run" is NOT pressed, so holding the action walks.
-		bool run = !Input.IsActionPressed("play_run");
+		// The run speed applies while "play_run" is pressed; otherwise the player walks.
+		bool run = Input.IsActionPressed("play_run");
 		float _speed = run ? runSpeed : walkSpeed;
 		float _accel = run ? runAccel : walkAccel;
 		float _deccel = run ? runDeccel : walkDeccel;

@@ -9,16 +9,16 @@ public class PlayerTests : GameTest
     {
         var player = LoadStage();
         var sprite = player.GetNode<AnimatedSprite2D>("Sprite");
-        Frames(2, Key.Right, Key.Shift);
-        Assert.Equal(0.4f, player.groundSpeed, 3);
-        Frames(10, Key.Right, Key.Shift);
-        Assert.Equal(3, player.groundSpeed);
         Frames(2, Key.Right);
+        Assert.Equal(0.4f, player.groundSpeed, 3);
+        Frames(10, Key.Right);
+        Assert.Equal(3, player.groundSpeed);
+        Frames(2, Key.Right, Key.Shift);
         Assert.Equal(6, player.groundSpeed);
         Assert.Equal("Run", sprite.Animation);
-        Frames(2, Key.Left);
+        Frames(2, Key.Left, Key.Shift);
         Assert.Equal(-1, player.Scale.X);
-        Frames(2);
+        Frames(2, Key.Shift);
         Assert.Equal(0, player.groundSpeed);
         Assert.Equal("Idle", sprite.Animation);
         Assert.Equal(88, player.GlobalPosition.Y, 3);
@@ -42,12 +42,23 @@ public class PlayerTests : GameTest
     public void WallsStopThePlayerAndClearGroundSpeed()
     {
         var player = LoadStage();
+        foreach (var (name, x) in new[] { ("WallL", -2f), ("WallR", 2f) })
+        {
+            var ray = player.GetNode<RayCast2D>("Raycasts/" + name);
+            ray.Position = new Vector2(x, 0);
+            ray.TargetPosition -= ray.Position;
+        }
         Frames(40, Key.Left);
         Assert.Equal(9, player.GlobalPosition.X, 3);
         Assert.True(player.HitLeftWall());
         Frames(2);
         Assert.Equal(0, player.groundSpeed);
         Assert.Equal(9, player.GlobalPosition.X, 3);
+        player.GlobalPosition = new Vector2(780, 88);
+        Frames(10, Key.Right, Key.Shift);
+        Assert.Equal(791, player.GlobalPosition.X, 3);
+        Frames(1, Key.Right, Key.Shift, Key.Z);
+        Assert.False(player.HitRightWall());
     }
 
     [Fact]
@@ -65,8 +76,8 @@ public class PlayerTests : GameTest
         Assert.True(player.velocity.Y > 0);
         Frames(60);
         player.GlobalPosition = new Vector2(600, 88);
-        Frames(3, Key.Right);
-        Frames(1, Key.Right, Key.Z);
+        Frames(3, Key.Right, Key.Shift);
+        Frames(1, Key.Right, Key.Shift, Key.Z);
         Assert.Equal(-4.5f + 0.12f, player.velocity.Y, 3);
     }
 
@@ -91,11 +102,11 @@ public class PlayerTests : GameTest
         player.GlobalPosition = new Vector2(1080, 40);
         Frames(30);
         Assert.Equal(2.618f, player.groundAngle, 3);
-        Frames(2, Key.Right);
+        Frames(2, Key.Right, Key.Shift);
         Assert.Equal(5.5f, player.groundSpeed, 3);
-        Frames(4, Key.Left);
+        Frames(4, Key.Left, Key.Shift);
         Assert.Equal(-7.5f, player.groundSpeed, 3);
-        Frames(14, Key.Right, Key.Shift);
+        Frames(14, Key.Right);
         Assert.Equal(3, player.groundSpeed, 3);
     }
 
@@ -105,7 +116,7 @@ public class PlayerTests : GameTest
         var player = LoadStage();
         var counter = player.GetNode<Label>("%Coins");
         var before = int.Parse(counter.Text.Split('\n')[1]);
-        Frames(30, Key.Right);
+        Frames(30, Key.Right, Key.Shift);
         Assert.Equal(before + 3, int.Parse(counter.Text.Split('\n')[1]));
         Assert.Empty(GameManager.currentMap.GetChildren().OfType<Coin>());
         Assert.NotEmpty(GameManager.currentMap.GetChildren().OfType<TempSound>());
@@ -163,6 +174,8 @@ public class PlayerTests : GameTest
         Assert.Equal(new Vector2(-100, -348), camera.GlobalPosition);
         player.GlobalPosition = new Vector2(1700, -12);
         Frames(2);
+        Assert.Null(camera.camArea);
+        Map<CameraArea>("CameraArea").EmitSignal("area_entered", Map<Area2D>("Crabmeat/BoundBox"));
         Assert.Null(camera.camArea);
         var x = camera.GlobalPosition.X;
         Frames(1);

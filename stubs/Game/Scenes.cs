@@ -149,7 +149,6 @@ internal static class Scenes
     {
         var player = Load("res://Scenes/Player.tscn").At(100, 88);
         var cameraArea = Node(new CameraArea { Name = "CameraArea", CollisionLayer = 0, CollisionMask = 32, lockLeft = true, lockBottom = true }.At(450, -50), Box(1100, 700));
-        cameraArea.AreaExited += cameraArea.DetachCam;
         var slope = Solid("Slope", 1094.6f, 63.86f, 200, 32);
         slope.Rotation = -MathF.PI / 6;
         return Node(new Map { Name = "Stage1", camTarget = player }, new MidiPlayer { Name = "MidiPlayer" },

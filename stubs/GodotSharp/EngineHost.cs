@@ -125,7 +125,7 @@ public static class EngineHost
             Gui(ev);
         }
         Tree.EmitSignal(SceneTree.SignalName.PhysicsFrame);
-        Each(Active().OrderBy(n => n.ProcessPriority), n => n._PhysicsProcess(Delta));
+        Each(Active().OrderBy(n => n.ProcessPhysicsPriority), n => n._PhysicsProcess(Delta));
         Physics.UpdateAreas(Tree);
         Tree.EmitSignal(SceneTree.SignalName.ProcessFrame);
         Each(Active().OrderBy(n => n.ProcessPriority), n => n._Process(Delta));

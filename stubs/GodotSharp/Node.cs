@@ -19,6 +19,7 @@ public class Node : GodotObject
     public Node Owner { get; set; }
     public bool UniqueNameInOwner { get; set; }
     public int ProcessPriority { get; set; }
+    public int ProcessPhysicsPriority { get; set; }
     public ProcessModeEnum ProcessMode { get; set; }
     internal Node Parent { get; private set; }
 
