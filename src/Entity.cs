@@ -216,8 +216,6 @@ public partial class Entity : Node2D
             var wasCeilinged = HitCeiling();
             var wasWalled = HitWall();
             var motion = velocity * entDelta;
-            RayCast2D rightmost = null;
-            RayCast2D leftmost = null;
             Node ground = null;
             Node ceiling = null;
             // Motion is split into steps of at most one unit of length so a fast entity cannot
@@ -229,10 +227,10 @@ public partial class Entity : Node2D
             if (safeMarginInterval == 0) safeMarginInterval = 1; // i am not reworking all this stupid ass logic
             for (int q = 0; q < safeMarginInterval; q++)
             {
-                // Wall probes are chosen afresh in each step, so a wall left behind in an earlier
-                // step does not hold the entity.
-                rightmost = null;
-                leftmost = null;
+                // Wall probes are chosen afresh in each step, as the floor and ceiling probes are, so
+                // a wall left behind in an earlier step does not hold the entity.
+                RayCast2D rightmost = null;
+                RayCast2D leftmost = null;
                 Vector2 motionY = motion / safeMarginInterval;
                 GlobalPosition += motionY;
                 var pos = GlobalPosition;
