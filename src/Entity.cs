@@ -116,22 +116,22 @@ public partial class Entity : Node2D
         raycastParent = GetNode<Node2D>("Raycasts");
         foreach (var current in raycastParent.GetChildren())
         {
-            if (current is RayCast2D node2)
+            if (current is RayCast2D cast)
             {
                 // if this cast has an x of 0, it's always oriented vertically, 
                 // so it can't be a wall raycast and instead must be a ground or ceiling raycast
-                if (node2.TargetPosition.X == 0)
+                if (cast.TargetPosition.X == 0)
                 {
                     // Only probes pointing down, with a positive Y, are stored as ground lengths.
                     // Probes pointing up are treated as ceiling probes.
-                    vCasts.Add(node2);
+                    vCasts.Add(cast);
                     // A probe with a target of exactly zero has sign 0, so it lands in vCasts with
                     // no stored ground length.
-                    if (Mathf.Sign(node2.TargetPosition.Y) == 1)
-                        groundCastLengths.Add(node2.Name, node2.TargetPosition.Y);
+                    if (Mathf.Sign(cast.TargetPosition.Y) == 1)
+                        groundCastLengths.Add(cast.Name, cast.TargetPosition.Y);
                 }
                 else
-                    hCasts.Add(node2);
+                    hCasts.Add(cast);
             }
         }
         // A priority of 1 runs this after nodes at the default priority of 0 in each processing
@@ -231,8 +231,8 @@ public partial class Entity : Node2D
                 // a wall left behind in an earlier step does not hold the entity.
                 RayCast2D rightmost = null;
                 RayCast2D leftmost = null;
-                Vector2 motionY = motion / safeMarginInterval;
-                GlobalPosition += motionY;
+                Vector2 stepMotion = motion / safeMarginInterval;
+                GlobalPosition += stepMotion;
                 var pos = GlobalPosition;
                 foreach (var cast in hCasts)
                 {
@@ -258,7 +258,6 @@ public partial class Entity : Node2D
                     if (!cast.IsColliding())
                         continue;
 
-                    var collisionPosition = cast.GetCollisionPoint();
                     // On the right side, the nearest hit, with the smallest X, wins. On the left
                     // side, the largest X wins. The entity is then snapped flush against the
                     // closest wall.
@@ -318,8 +317,7 @@ public partial class Entity : Node2D
                 RayCast2D topmost = null;
                 foreach (var cast in vCasts)
                 {
-                    var vFlippedScale = Mathf.Sign(cast.TargetPosition.Y);
-                    var isBottom = vFlippedScale == 1;
+                    var isBottom = Mathf.Sign(cast.TargetPosition.Y) == 1;
                     if (isBottom)
                     {
                         var groundYPos = groundCastLengths[cast.Name];
@@ -347,7 +345,6 @@ public partial class Entity : Node2D
                     if (!cast.IsColliding())
                         continue;
 
-                    var collisionPosition = cast.GetCollisionPoint();
                     // The highest floor hit, with the smallest Y, is used so the entity rests on
                     // the tallest surface under any of its feet.
                     if (isBottom && (bottommost == null || cast.GetCollisionPoint().Y < bottommost.GetCollisionPoint().Y))
@@ -373,8 +370,7 @@ public partial class Entity : Node2D
                     // Z Euler angle. ProcessGroundSpeed feeds it to Sin, so a flat floor gives 0
                     // and no slope adjustment.
                     groundAngle = new Quaternion(Vector3.Up, new Vector3(hitData.Normal.X, hitData.Normal.Y, 0)).Normalized().GetEuler(EulerOrder.Yxz).Z;
-                    var gCollider = bottommost.GetCollider();
-                    if (gCollider is Node g) ground = g;
+                    if (bottommost.GetCollider() is Node g) ground = g;
                     // A CrumblePlatform is notified on every movement step while it is stood on,
                     // not once per landing.
                     if (ground is CrumblePlatform plat) plat.StoodOn();
@@ -391,8 +387,7 @@ public partial class Entity : Node2D
                     hitData.Normal = topmost.GetCollisionNormal();
                     hitData.HitPos = topmost.GetCollisionPoint();
                     pos.Y = topmost.GetCollisionPoint().Y - (topmost.TargetPosition.Y + topmost.Position.Y);
-                    var tCollider = topmost.GetCollider();
-                    if (tCollider is Node t) ceiling = t;
+                    if (topmost.GetCollider() is Node t) ceiling = t;
                 }
                 else
                     collisionData["Ceiling"].Hit = false;
