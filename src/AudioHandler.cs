@@ -6,8 +6,8 @@ public partial class AudioHandler : Node2D
 
 	public override void _Ready()
 	{
-		foreach (Node i in GetChildren()){
-			if (i is AudioStreamPlayer2D sound){
+		foreach (Node child in GetChildren()){
+			if (child is AudioStreamPlayer2D sound){
 				// Keys are node names, so each child player is reachable by its own name; the
 				// Sounds bus is forced on every one.
 				sounds.Add(sound.Name, sound);

@@ -26,7 +26,7 @@ public partial class Fish : Enemy
     private Vector2 spawnPos;
     private AudioHandler sounds;
 
-    private bool fish = false;
+    private bool appeared = false;
 
     public override void EntReady()
 	{
@@ -46,7 +46,7 @@ public partial class Fish : Enemy
 
 	public void Disappear()
 	{
-        fish = false;
+        appeared = false;
         // Returns to the spawn spot with no gravity or speed, leaving it parked until the next
         // Appear.
         GlobalPosition = spawnPos;
@@ -56,14 +56,14 @@ public partial class Fish : Enemy
 
     public async void Appear()
 	{
-        if (fish) return;
+        if (appeared) return;
 
-        fish = true;
+        appeared = true;
         // The guard flag is set before the await, so a second ScreenEntered during the delay is
         // ignored; Disappear clears it, so the next entry can jump again.
         await ToSignal(GetTree().CreateTimer(GD.RandRange(minFishDelay, maxFishDelay)), "timeout");
         // A Disappear during the delay cancels the jump.
-        if (!fish) return;
+        if (!appeared) return;
 
         float randX = (float)GD.RandRange(minFishVelocity.X, maxFishVelocity.X);
         float randY = (float)GD.RandRange(minFishVelocity.Y, maxFishVelocity.Y);

@@ -103,12 +103,12 @@ public partial class GameCamera : Camera2D
 			CollisionShape2D col = camArea.GetChild<CollisionShape2D>(0);
 			RectangleShape2D rect = (RectangleShape2D)col.Shape;
 			Vector2 pos = col.GlobalPosition;
-			Vector2 size = rect.Size / 2.0f;
+			Vector2 halfSize = rect.Size / 2.0f;
 
 			if (camArea.lockLeft)
 			{
 				float cameraEnd = newPos.X; // left pos
-				float edge = pos.X - size.X; // left edge
+				float edge = pos.X - halfSize.X; // left edge
 
 				if (cameraEnd <= edge)
 				{
@@ -119,7 +119,7 @@ public partial class GameCamera : Camera2D
 			if (camArea.lockRight)
 			{
 				float cameraEnd = newPos.X + screenSize.X; // right pos
-				float edge = pos.X + size.X; // right edge
+				float edge = pos.X + halfSize.X; // right edge
 
 				if (cameraEnd >= edge)
 				{
@@ -132,7 +132,7 @@ public partial class GameCamera : Camera2D
 			if (camArea.lockBottom)
 			{
 				float cameraEnd = newPos.Y + screenSize.Y; // bottom pos
-				float edge = pos.Y + size.Y; // bottom edge
+				float edge = pos.Y + halfSize.Y; // bottom edge
 
 				if (cameraEnd >= edge)
 				{
@@ -143,7 +143,7 @@ public partial class GameCamera : Camera2D
 			if (camArea.lockTop)
 			{
 				float cameraEnd = newPos.Y; // top pos
-				float edge = pos.Y - size.Y; // top edge
+				float edge = pos.Y - halfSize.Y; // top edge
 
 				if (cameraEnd <= edge)
 				{

@@ -57,7 +57,7 @@ public partial class PlayerController : Entity{
 	private Area2D hurtBox;
 
 	private static int coins;
-	private HUD hUD;
+	private HUD hud;
 
 	public override void EntReady(){
 		base.EntReady();
@@ -70,8 +70,8 @@ public partial class PlayerController : Entity{
 
 		useGroundSpeed = true;
 
-		hUD = GetNode<HUD>("%HUD");
-		hUD.UpdateCoinCounter(coins);
+		hud = GetNode<HUD>("%HUD");
+		hud.UpdateCoinCounter(coins);
 	}
 
 	public override void _Input(InputEvent @event){
@@ -156,7 +156,7 @@ public partial class PlayerController : Entity{
 
 	public void CollectedCoin(){
 		coins++;
-		hUD.UpdateCoinCounter(coins);
+		hud.UpdateCoinCounter(coins);
 	}
 
 	private async void Jump(){

@@ -19,11 +19,11 @@ internal static class Main
         {
             DllImportResolver dllImportResolver = new GodotDllImportResolver(godotDllHandle).OnResolveDllImport;
 
-            var resolver = typeof(Godot.GodotObject).Assembly;
+            var godotAssembly = typeof(Godot.GodotObject).Assembly;
 
             // Native imports of the Godot assembly resolve through the handle supplied by the
             // engine.
-            NativeLibrary.SetDllImportResolver(resolver, dllImportResolver);
+            NativeLibrary.SetDllImportResolver(godotAssembly, dllImportResolver);
 
             NativeFuncs.Initialize(unmanagedCallbacks, unmanagedCallbacksSize);
 
