@@ -18,7 +18,7 @@ public partial class Crabmeat : Enemy
     {
         if (dead)
         {
-            Rotation += deathSpinSpeed * (float)entDelta;
+            Rotation += deathSpinSpeed * entDelta;
         }
 
         // Moves opposite to Scale.X; once dead, keeps deathVelocity.X horizontally.

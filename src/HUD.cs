@@ -16,8 +16,7 @@ public partial class HUD : Control
 
         // RandRange on ints includes both ends, so 0 to 4 hits every case below and coinName is
         // always set.
-        int num = GD.RandRange(0, 4);
-        switch (num)
+        switch (GD.RandRange(0, 4))
         {
             case 0:
                 coinName = "Coins";

@@ -9,10 +9,10 @@ public partial class Tutorial : ColorRect
         // Focus lets the button be pressed from keyboard or gamepad without the mouse.
         tutorialButton.GrabFocus();
         tutorialButton.Pressed += () =>
-{
-    // QueueFree defers removal to frame end, so the following LoadMap call still runs.
-    QueueFree();
-    GameManager.instance.LoadMap("Stage1");
-};
+        {
+            // QueueFree defers removal to frame end, so the following LoadMap call still runs.
+            QueueFree();
+            GameManager.instance.LoadMap("Stage1");
+        };
     }
 }
